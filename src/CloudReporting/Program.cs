@@ -100,6 +100,8 @@ namespace Dorrevio.Service.CloudReporting
 			string appConfig = "reporting";
 			try
 			{
+				// The console log shows what the arguments' checks log; InitConsole below sets its level
+				Dorrevio.Net.Utility.DorrevioLog.InitConsole(log4net.Core.Level.Warn);
 				// Parse the arguments into options first
 				ParseArguments(_args);
 
