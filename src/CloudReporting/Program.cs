@@ -17,7 +17,7 @@ namespace Dorrevio.Service.CloudReporting
 
 		private static bool _mVerbose = false;
 		private static bool _mDebug = false;
-		private static Dorrevio.Net.Utility.RunMode _mMode = 0;
+		private static Dorrevio.Net.Utility.RunMode _mMode = Dorrevio.Net.Utility.RunMode.Interactive;
 		private static Options _mOptions;
     
 		private static CloudReportingManager.EmailType _mEmailType = CloudReportingManager.EmailType.Daily;
