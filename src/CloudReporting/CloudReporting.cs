@@ -78,8 +78,8 @@ namespace Dorrevio.Service.CloudReporting
 					Username = AppSetting.Settings[WEBSITE_SETTING.CLOUD_REPORTING_USERNAME.ToString()],
 					Password = AppSetting.Settings[WEBSITE_SETTING.CLOUD_REPORTING_PASSWORD.ToString()]
 				};
-				AuthenticationManager authentiMgr = new AuthenticationManager();
-				Dorrevio.Net.Core.Security.LoginTicket.LoginTicketData loginTicketData = authentiMgr.Authenticate(appUserCreds);
+				AuthenticationManager authenticationManager = new AuthenticationManager();
+				Dorrevio.Net.Core.Security.LoginTicket.LoginTicketData loginTicketData = authenticationManager.Authenticate(appUserCreds);
 
 				if (loginTicketData != null && loginTicketData.IsAuthenticated)
 				{
